@@ -1,0 +1,57 @@
+using System.Text.Json.Serialization;
+using Lordabex.Core.Models;
+using Lordabex.Core.Services;
+
+namespace Lordabex.Core;
+
+// Source-generated metadata: only the types listed here, including each List<T> separately, can go
+// through this context, so a new model needs its own entry. The enum converters write member names
+// rather than numbers, so renaming a member changes saved files and request bodies, and old text
+// with the former name no longer reads. Property names are matched ignoring case when reading.
+[JsonSourceGenerationOptions(
+    WriteIndented = true,
+    PropertyNameCaseInsensitive = true,
+    Converters = new[]
+    {
+        typeof(JsonStringEnumConverter<PatchActionType>),
+        typeof(JsonStringEnumConverter<PatchSeverity>),
+        typeof(JsonStringEnumConverter<PatchCategory>),
+        typeof(JsonStringEnumConverter<RegistryValueType>),
+        typeof(JsonStringEnumConverter<LicenseType>),
+        typeof(JsonStringEnumConverter<LicenseStatus>),
+        typeof(JsonStringEnumConverter<BatchActionType>),
+    })]
+[JsonSerializable(typeof(LicenseInfo))]
+[JsonSerializable(typeof(PatchCatalog))]
+[JsonSerializable(typeof(CounterPatchEnvelope))]
+[JsonSerializable(typeof(PatchDefinition))]
+[JsonSerializable(typeof(PatchAction))]
+[JsonSerializable(typeof(List<PatchDefinition>))]
+[JsonSerializable(typeof(TelemetryFailureEntry))]
+[JsonSerializable(typeof(TelemetrySentRecord))]
+[JsonSerializable(typeof(TelemetryPayload))]
+[JsonSerializable(typeof(List<TelemetryFailureEntry>))]
+[JsonSerializable(typeof(List<TelemetrySentRecord>))]
+[JsonSerializable(typeof(TrialRequest))]
+[JsonSerializable(typeof(TrialResponse))]
+[JsonSerializable(typeof(ActivateRequest))]
+[JsonSerializable(typeof(ActivateResponse))]
+[JsonSerializable(typeof(RevalidateRequest))]
+[JsonSerializable(typeof(RevalidateResponse))]
+[JsonSerializable(typeof(ProductVersionResponse))]
+[JsonSerializable(typeof(CounterPatchManifestResponse))]
+[JsonSerializable(typeof(ApiErrorBody))]
+[JsonSerializable(typeof(ApiErrorEnvelope))]
+[JsonSerializable(typeof(RecoverLicenseRequest))]
+[JsonSerializable(typeof(RecoverLicenseResponse))]
+[JsonSerializable(typeof(LicenseStatusResponse))]
+[JsonSerializable(typeof(MasterKeyRequest))]
+[JsonSerializable(typeof(ActionBatch))]
+[JsonSerializable(typeof(List<ActionBatch>))]
+[JsonSerializable(typeof(PatchOutcome))]
+[JsonSerializable(typeof(List<PatchOutcome>))]
+[JsonSerializable(typeof(PatchDiff))]
+[JsonSerializable(typeof(DeviceScanReport))]
+[JsonSerializable(typeof(ScannedDevice))]
+[JsonSerializable(typeof(ScanFinding))]
+public partial class LordabexJsonContext : JsonSerializerContext;

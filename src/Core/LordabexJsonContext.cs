@@ -1,0 +1,59 @@
+using System.Text.Json.Serialization;
+using Lordabex.Core.Models;
+using Lordabex.Core.Services;
+
+namespace Lordabex.Core;
+
+// Source-generated metadata: a type passed directly to the serializer with this context must be
+// listed below, while types reached through properties of listed types are generated too. Only the
+// enums given a converter here are written as names; any other enum is written as its number.
+// Case-insensitive matching applies only when reading; written names keep the models' spelling.
+[JsonSourceGenerationOptions(
+    PropertyNameCaseInsensitive = true,
+    WriteIndented = true,
+    Converters = new[]
+    {
+        typeof(JsonStringEnumConverter<PatchActionType>),
+        typeof(JsonStringEnumConverter<PatchSeverity>),
+        typeof(JsonStringEnumConverter<PatchCategory>),
+        typeof(JsonStringEnumConverter<RegistryValueType>),
+        typeof(JsonStringEnumConverter<LicenseType>),
+        typeof(JsonStringEnumConverter<LicenseStatus>),
+        typeof(JsonStringEnumConverter<BatchActionType>),
+    })]
+[JsonSerializable(typeof(LicenseInfo))]
+[JsonSerializable(typeof(PatchCatalog))]
+[JsonSerializable(typeof(CounterPatchEnvelope))]
+[JsonSerializable(typeof(PatchDefinition))]
+[JsonSerializable(typeof(PatchAction))]
+[JsonSerializable(typeof(List<PatchDefinition>))]
+[JsonSerializable(typeof(TelemetryFailureEntry))]
+[JsonSerializable(typeof(TelemetrySentRecord))]
+[JsonSerializable(typeof(TelemetryPayload))]
+[JsonSerializable(typeof(List<TelemetryFailureEntry>))]
+[JsonSerializable(typeof(List<TelemetrySentRecord>))]
+[JsonSerializable(typeof(TrialRequest))]
+[JsonSerializable(typeof(TrialResponse))]
+[JsonSerializable(typeof(ActivateRequest))]
+[JsonSerializable(typeof(ActivateResponse))]
+[JsonSerializable(typeof(RevalidateRequest))]
+[JsonSerializable(typeof(RevalidateResponse))]
+[JsonSerializable(typeof(ProductVersionResponse))]
+[JsonSerializable(typeof(CounterPatchManifestResponse))]
+[JsonSerializable(typeof(ApiErrorBody))]
+[JsonSerializable(typeof(ApiErrorEnvelope))]
+[JsonSerializable(typeof(RecoverLicenseRequest))]
+[JsonSerializable(typeof(RecoverLicenseResponse))]
+[JsonSerializable(typeof(LicenseStatusResponse))]
+[JsonSerializable(typeof(MasterKeyRequest))]
+[JsonSerializable(typeof(ActionBatch))]
+[JsonSerializable(typeof(List<ActionBatch>))]
+[JsonSerializable(typeof(PatchOutcome))]
+[JsonSerializable(typeof(List<PatchOutcome>))]
+[JsonSerializable(typeof(PatchDiff))]
+[JsonSerializable(typeof(DeviceScanReport))]
+[JsonSerializable(typeof(ScannedDevice))]
+[JsonSerializable(typeof(ScanFinding))]
+public partial class LordabexJsonContext : JsonSerializerContext
+{
+}

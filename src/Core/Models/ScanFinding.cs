@@ -1,0 +1,3 @@
+namespace Lordabex.Core.Models
+{
+}
