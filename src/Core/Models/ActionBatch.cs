@@ -106,7 +106,7 @@ namespace Lordabex.Core.Models
         /// <summary>
         /// Zero takes the plural form: 0 → "patches", 1 → "patch", 2 → "patches".
         /// </summary>
-        private static string Plural(int n, string word) => n == 1 ? word : word + "s";
+        private static string Plural(int n, string word) => n == 1 ? word : word + (word.EndsWith("ch") ? "es" : "s");
     }
 
     /// <summary>The type of action this batch represents.</summary>

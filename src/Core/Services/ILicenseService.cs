@@ -13,4 +13,12 @@ namespace Lordabex.Core.Services
         Task<StartupCheckResult> ActivateAsync(string licenseKey, CancellationToken ct = default);
         Task<StartupCheckResult> RecoverAsync(CancellationToken ct = default);
     }
+
+    public sealed class StartupCheckResult
+    {
+        public StartupLicenseState State { get; init; }
+        public string? Message { get; init; }
+        public LicenseInfo? License { get; init; }
+        public string? UpgradeUrl { get; init; }
+    }
 }

@@ -16,4 +16,18 @@ namespace Lordabex.Core.Services
     /// Unknown stays distinct from NotApplied, so an unread state is not reported as unapplied.
     /// </summary>
     public enum PatchStatus { Applied, NotApplied, Unknown }
+
+    public sealed class PatchScanResult
+    {
+        public required PatchDefinition Patch { get; init; }
+        public PatchStatus Status { get; init; }
+        public string? Detail { get; init; }
+    }
+
+    public sealed class PatchApplyResult
+    {
+        public required PatchDefinition Patch { get; init; }
+        public bool Success { get; init; }
+        public string? Error { get; init; }
+    }
 }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using Lordabex.Core.Models;
-using Lordabex.Core.Services.Interfaces;
 
 namespace Lordabex.Core.Services;
 
@@ -40,7 +39,7 @@ public sealed class PatchEngine : IPatchEngine
     private static PatchScanResult ScanPatch(PatchDefinition patch)
     {
         // Any exception, such as an unknown hive, denied access or an unconvertible value, yields
-        // Unknown rather than NotYetApplied.
+        // Unknown rather than NotApplied.
         try
         {
             // A patch is Applied only when every action is in its private state
@@ -58,7 +57,7 @@ public sealed class PatchEngine : IPatchEngine
             return new PatchScanResult
             {
                 Patch = patch,
-                Status = allPrivate ? PatchStatus.Applied : PatchStatus.NotYetApplied
+                Status = allPrivate ? PatchStatus.Applied : PatchStatus.NotApplied
             };
         }
         catch (Exception ex)

@@ -2,7 +2,6 @@ using System;
 using System.Security.Principal;
 using Microsoft.Win32;
 using Lordabex.Core.Models;
-using Lordabex.Core.Services.Interfaces;
 
 namespace Lordabex.Core.Services;
 

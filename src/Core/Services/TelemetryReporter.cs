@@ -20,6 +20,17 @@ public sealed class TelemetryFailureEntry
 }
 
 /// <summary>
+/// The body of one telemetry post: the queued failures of one batch.
+/// </summary>
+public sealed class TelemetryPayload
+{
+    [JsonPropertyName("batch_size")] public int BatchSize { get; init; }
+    [JsonPropertyName("lordabex_version")] public string LordabexVersion { get; init; } = string.Empty;
+    [JsonPropertyName("os_version")] public string OsVersion { get; init; } = string.Empty;
+    [JsonPropertyName("failures")] public List<TelemetryFailureEntry> Failures { get; init; } = [];
+}
+
+/// <summary>
 /// A record of a telemetry batch that was sent.
 /// </summary>
 public sealed class TelemetrySentRecord

@@ -1,3 +1,0 @@
-namespace Lordabex.Core.Models
-{
-}
