@@ -10,7 +10,7 @@ namespace Lordabex.Core.Services
         /// </summary>
         void SetOptInAndMarkShown(bool optIn);
         void QueueFailure(string patchId, string patchName, string error);
-        string GetPayloadPreview();
+        string? GetPayloadPreview();
         IReadOnlyList<TelemetrySentRecord> GetHistory();
     }
 }
