@@ -98,7 +98,7 @@ public sealed partial class MainPage : Page
         try
         {
             var result = await App.UpdateService.CheckForUpdateAsync();
-            if (result.Availability == UpdateAvailability.None) return;
+            if (result.Availability == UpdateAvailability.UpToDate) return;
 
             _pendingUpdate = result;
             ShowUpdateBanner(result);
@@ -240,7 +240,7 @@ public sealed partial class MainPage : Page
 
         var result = await App.UpdateService.DownloadAndPrepareAsync(
             _pendingUpdate,
-            cancellationToken: cts.Token);
+            ct: cts.Token);
 
         progress.Hide();
 
