@@ -35,9 +35,9 @@ public sealed class ActivityLogService
     private static readonly string DataDir =
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Selsavia", "Lordabex");
     private static readonly string LogPath = Path.Combine(DataDir, "activity-log.json");
-    private static readonly string SharedLogDir =
+    internal static readonly string SharedLogDir =
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Selsavia", "Lordabex", "Logs");
-    private static readonly string VerifyHistoryPath = Path.Combine(SharedLogDir, "verify-history.json");
+    internal static readonly string VerifyHistoryPath = Path.Combine(SharedLogDir, "verify-history.json");
 
     /// <summary>
     /// All recorded batches plus the auto-reapply batches read from the shared
@@ -196,7 +196,7 @@ public sealed class ActivityLogService
     /// apply/revert to produce before/after diffs for the activity log.
     /// Falls back to "(read error)" silently if a state read fails.
     /// </summary>
-    private static Dictionary<string, string> CaptureState(IEnumerable<PatchDefinition> patches)
+    internal static Dictionary<string, string> CaptureState(IEnumerable<PatchDefinition> patches)
     {
         var state = new Dictionary<string, string>();
         foreach (var patch in patches)
@@ -232,7 +232,7 @@ public sealed class ActivityLogService
     /// results must match patches in count and order, because results[i] is paired with patches[i].
     /// A key missing from either map shows as "(unknown)".
     /// </summary>
-    private static List<PatchOutcome> BuildOutcomes(
+    internal static List<PatchOutcome> BuildOutcomes(
         List<PatchDefinition> patches,
         IReadOnlyList<PatchApplyResult> results,
         Dictionary<string, string> before,
