@@ -105,7 +105,7 @@ public sealed class TelemetryService : ITelemetryService
     /// </summary>
     private void SendIfOptedIn()
     {
-        if (!IsOptedIn)
+        if (!IsOptedIn || NextPayload() is null)
             return;
         lock (_lock)
             _sending = _sending.ContinueWith(_ => SendQueuedAsync(), TaskScheduler.Default).Unwrap();
