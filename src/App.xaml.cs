@@ -6,6 +6,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Markup;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using Serilog;
 
 using Lordabex.Core.Models;
 using Lordabex.Core.Services;
