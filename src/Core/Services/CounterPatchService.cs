@@ -192,7 +192,7 @@ public sealed class CounterPatchService
             Directory.CreateDirectory(DataDir);
     }
 
-    private static async Task<string> ComputeSha256Async(string filePath, CancellationToken ct)
+    internal static async Task<string> ComputeSha256Async(string filePath, CancellationToken ct)
     {
         await using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, 81920, useAsync: true);
         var hash = await SHA256.Create().ComputeHashAsync(stream, ct);

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Security.Cryptography;
 
 namespace Lordabex.Core.Services;
 
@@ -94,9 +93,7 @@ public sealed class UpdateService : IUpdateService
                 }
             }
 
-            string actual;
-            await using (var file = File.OpenRead(path))
-                actual = Convert.ToHexString(await SHA256.HashDataAsync(file, ct));
+            var actual = await CounterPatchService.ComputeSha256Async(path, ct);
             if (!string.Equals(actual, update.Sha256.Trim(), StringComparison.OrdinalIgnoreCase))
             {
                 File.Delete(path);
