@@ -16,15 +16,19 @@ public sealed class DeviceScanOutcome
 }
 
 /// <summary>
-/// Manual device scan. Reads the ACPI devices and controllers from the Windows device tree in the
-/// registry (SYSTEM\CurrentControlSet\Enum\ACPI), tells which are present now and which are phantom
-/// nodes, reports devices without a driver and phantom nodes whose driver is gone, and writes the
-/// report to %ProgramData%\Selsavia\Lordabex.
+/// Manual device scan. Reads the displays and USB devices from the Windows device tree in the
+/// registry (SYSTEM\CurrentControlSet\Enum\DISPLAY and Enum\USB), tells which are connected now and
+/// which were connected previously, reports devices without a driver and previously connected
+/// devices whose driver is gone, and writes the report to %ProgramData%\Selsavia\Lordabex.
 /// </summary>
 public sealed class DeviceScanService
 {
-    private const string AcpiEnumPath = @"SYSTEM\CurrentControlSet\Enum\ACPI";
+    private const string EnumPath = @"SYSTEM\CurrentControlSet\Enum";
     private const string ServicesPath = @"SYSTEM\CurrentControlSet\Services";
+
+    /// <summary>The parts of the device tree that are scanned: enumerator, kind of its devices, area name.</summary>
+    private static readonly (string Enumerator, string Kind, string Area)[] Areas =
+        [("DISPLAY", "display", "Displays"), ("USB", "usb", "USB devices")];
 
     private static readonly string ReportPath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Selsavia", "Lordabex", "device-scan-report.json");
@@ -41,31 +45,33 @@ public sealed class DeviceScanService
             var limitations = new List<string>();
             var errors = new List<string>();
 
-            using var acpi = OpenOrNull(AcpiEnumPath, errors);
-            if (acpi is null)
+            foreach (var (enumerator, kind, area) in Areas)
             {
-                limitations.Add("ACPI devices and controllers: the device tree could not be read.");
-            }
-            else
-            {
-                foreach (var hardwareId in acpi.GetSubKeyNames())
+                var listed = devices.Count;
+                using var root = OpenOrNull($@"{EnumPath}\{enumerator}", errors);
+                if (root is null)
                 {
-                    using var hardwareKey = acpi.OpenSubKey(hardwareId);
+                    limitations.Add($"{area}: the device tree could not be read.");
+                    continue;
+                }
+                foreach (var hardwareId in root.GetSubKeyNames())
+                {
+                    using var hardwareKey = root.OpenSubKey(hardwareId);
                     foreach (var instanceId in hardwareKey?.GetSubKeyNames() ?? [])
                     {
                         try
                         {
                             using var instance = hardwareKey!.OpenSubKey(instanceId)!;
-                            ScanDevice(hardwareId, instanceId, instance, devices, findings);
+                            ScanDevice($@"{enumerator}\{hardwareId}\{instanceId}", kind, instance, devices, findings);
                         }
                         catch (Exception ex)
                         {
-                            errors.Add($@"ACPI\{hardwareId}\{instanceId}: {ex.Message}");
+                            errors.Add($@"{enumerator}\{hardwareId}\{instanceId}: {ex.Message}");
                         }
                     }
                 }
-                if (devices.Count == 0)
-                    limitations.Add("ACPI devices and controllers: the device tree lists none, so none could be checked.");
+                if (devices.Count == listed)
+                    limitations.Add($"{area}: the device tree lists none, so none could be checked.");
             }
 
             var report = new DeviceScanReport
@@ -106,10 +112,9 @@ public sealed class DeviceScanService
     /// Windows keeps a volatile Control subkey, with the ActiveService that drives it, only under a
     /// device that is present now; a node without one is a phantom of a device seen before.
     /// </summary>
-    private static void ScanDevice(string hardwareId, string instanceId, RegistryKey instance,
+    private static void ScanDevice(string pnpId, string kind, RegistryKey instance,
         List<ScannedDevice> devices, List<ScanFinding> findings)
     {
-        var pnpId = $@"ACPI\{hardwareId}\{instanceId}";
         var service = instance.GetValue("Service") as string;
         bool? present;
         try
@@ -134,7 +139,7 @@ public sealed class DeviceScanService
         var device = new ScannedDevice
         {
             Id = pnpId.ToLowerInvariant(),
-            Kind = name?.Contains("GPIO", StringComparison.OrdinalIgnoreCase) == true ? "gpio-controller" : "acpi-device",
+            Kind = kind,
             Manufacturer = DisplayString(instance.GetValue("Mfg")),
             FriendlyName = name,
             Evidence = evidence,
