@@ -142,10 +142,12 @@ namespace Lordabex
             CredentialStore = new CredentialStoreService();
             // This one client is shared by PlatformApi, Telemetry, UpdateService and
             // CounterPatches, so its base address, 30-second timeout and User-Agent apply to all
-            // their requests.
+            // their requests. LORDABEX_API_URL, when set, points them at another server, such as the
+            // stand-in in stubs/VendorApi.
+            var apiUrl = Environment.GetEnvironmentVariable("LORDABEX_API_URL");
             var httpClient = new System.Net.Http.HttpClient
             {
-                BaseAddress = new Uri("https://vendor.example/"),
+                BaseAddress = new Uri(string.IsNullOrEmpty(apiUrl) ? "https://vendor.example/" : apiUrl),
                 Timeout = TimeSpan.FromSeconds(30)
             };
             httpClient.DefaultRequestHeaders.Add("User-Agent", "Lordabex/1.0");
