@@ -108,6 +108,22 @@ public class LicenseTests
     }
 
     [Fact]
+    public async Task Master_key_status_gives_the_seat_counts_or_null_when_refused_or_unreachable()
+    {
+        var handler = new StubHandler(_ => StubHandler.Json(System.Net.HttpStatusCode.OK,
+            """{ "license_id": "3f2504e0-4f89-11d3-9a0c-0305e82c3301", "status": "active", "license_type": "annual", "expires_at": null, "seat_count": 5, "active_seats": 2 }"""));
+        var status = await new PlatformApiClient(handler.Client()).GetLicenseStatusAsync("MASTER-1");
+        Assert.Equal((2, 5, "annual"), (status!.ActiveSeats, status.SeatCount, status.LicenseType));
+        Assert.EndsWith("api/v1/licenses/manage/status", handler.Requests[0].Request.RequestUri!.AbsoluteUri);
+        Assert.Contains("MASTER-1", handler.Requests[0].Body);
+
+        var refused = new StubHandler(_ => StubHandler.Json(System.Net.HttpStatusCode.Unauthorized, "{}"));
+        Assert.Null(await new PlatformApiClient(refused.Client()).GetLicenseStatusAsync("MASTER-1"));
+        var offline = new StubHandler(_ => throw new HttpRequestException("offline"));
+        Assert.Null(await new PlatformApiClient(offline.Client()).GetLicenseStatusAsync("MASTER-1"));
+    }
+
+    [Fact]
     public void Credential_store_round_trip_and_delete()
     {
         _store.DeleteLicense();

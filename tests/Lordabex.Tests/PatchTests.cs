@@ -1,3 +1,5 @@
+using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using Lordabex.Core.Models;
 using Lordabex.Core.Services;
@@ -125,24 +127,50 @@ public class PatchTests
     }
 
     [Fact]
-    public void Catalog_loads_the_shipped_file_and_merges_a_staged_counter_patch()
+    public async Task Counter_patch_check_downloads_verifies_and_merges_the_offered_catalog_once()
     {
         Assert.Equal(10, _catalog.GetAll().Count);
-        Assert.Null(_catalog.GetById("missing"));
-
+        Assert.Null(_catalog.GetById("updates.new"));
         var payload = """
             { "version": "1.0.1", "patches": [
               { "id": "telemetry.allow-telemetry", "name": "Limit diagnostic data (v2)", "category": "Telemetry", "severity": "Recommended", "actions": [] },
               { "id": "updates.new", "name": "New patch", "category": "Updates", "severity": "Optional", "actions": [] } ] }
             """;
-        var staged = Path.Combine(Isolation.Root, "catalog-patch.json");
-        File.WriteAllText(staged, $$"""{ "alg": "ed25519", "key_id": "k1", "payload_b64": "{{Convert.ToBase64String(Encoding.UTF8.GetBytes(payload))}}", "sig": "" }""");
+        var envelope = Encoding.UTF8.GetBytes(
+            $$"""{ "alg": "ed25519", "key_id": "k1", "payload_b64": "{{Convert.ToBase64String(Encoding.UTF8.GetBytes(payload))}}", "sig": "" }""");
+        var store = new CredentialStoreService();
+        StubHandler Offering(string sha256) => new(request => request.RequestUri!.AbsolutePath.EndsWith("/counter-patches/manifest")
+            ? StubHandler.Json(HttpStatusCode.OK,
+                $$"""{ "version": "1.0.1", "min_app_version": "1.0", "download_url": "https://vendor.test/cp/catalog.json", "sha256": "{{sha256}}" }""")
+            : new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(envelope) });
+        Task Check(StubHandler handler)
+        {
+            var http = handler.Client();
+            return new CounterPatchService(new PlatformApiClient(http), http, _catalog, store).CheckAndApplyAsync();
+        }
+        var sha256 = Convert.ToHexString(SHA256.HashData(envelope));
 
-        _catalog.MergeCounterPatches(staged);
+        var unlicensed = Offering(sha256);
+        await Check(unlicensed);
+        Assert.Empty(unlicensed.Requests);
 
+        store.SaveLicense(new LicenseInfo { LicenseKey = "KEY-1", SeatKey = "seat-1", RevalidateAfter = DateTimeOffset.UtcNow.AddDays(30) });
+        var tampered = Offering(new string('0', 64));
+        await Check(tampered);
+        Assert.Equal(2, tampered.Requests.Count);
+        Assert.Null(_catalog.GetById("updates.new"));
+
+        var handler = Offering(sha256);
+        await Check(handler);
+        Assert.Equal("seat-1", handler.Requests[0].Request.Headers.GetValues("X-Capability-Key").Single());
+        Assert.Equal("https://vendor.test/cp/catalog.json", handler.Requests[1].Request.RequestUri!.AbsoluteUri);
         Assert.Equal(11, _catalog.GetAll().Count);
         Assert.Equal("Limit diagnostic data (v2)", _catalog.GetById("telemetry.allow-telemetry")!.Name);
         Assert.Equal(PatchCategory.Updates, _catalog.GetById("updates.new")!.Category);
+
+        var again = Offering(sha256);
+        await Check(again);
+        Assert.Single(again.Requests);
     }
 
     [Fact]
