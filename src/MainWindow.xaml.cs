@@ -126,9 +126,10 @@ namespace Lordabex
             FullScreenFrame.Visibility = Visibility.Collapsed;
             NavView.Visibility = Visibility.Visible;
             // Setting SelectedItem raises NavView_SelectionChanged, which navigates to MainPage
-            // when it is not already showing.
+            // when it is not already showing; MainPage is navigated to here only if it did not.
             NavView.SelectedItem = NavPatches;
-            NavFrame.Navigate(typeof(MainPage));
+            if (NavFrame.CurrentSourcePageType != typeof(MainPage))
+                NavFrame.Navigate(typeof(MainPage));
         }
 
         internal void HideNavShell()
@@ -144,9 +145,11 @@ namespace Lordabex
 
         internal void NavigateTo(Type pageType)
         {
-            // The highlight is set to Patches whatever page type is passed.
+            // The highlight is set to Patches whatever page type is passed. Its selection handler
+            // may already have navigated to MainPage, which is then not pushed a second time.
             NavView.SelectedItem = NavPatches;
-            NavFrame.Navigate(pageType);
+            if (NavFrame.CurrentSourcePageType != pageType)
+                NavFrame.Navigate(pageType);
         }
 
         private async Task ShowTelemetryPromptIfNeededAsync()

@@ -91,12 +91,16 @@ public class PatchTests
         Assert.Equal("\"Turn off the advertising ID\" reverted", revert.ChangeSummary);
         Assert.Equal(("0", "1"), (revert.Outcomes[0].Diffs[0].Before, revert.Outcomes[0].Diffs[0].After));
 
+        var redo = await log.UndoBatchAsync(revert);
+        Assert.Equal(BatchActionType.Fix, redo.ActionType);
+        Assert.Equal(("1", "0"), (redo.Outcomes[0].Diffs[0].Before, redo.Outcomes[0].Diffs[0].After));
+
         var undo = await log.UndoBatchAsync(fix);
         Assert.Equal(2, undo.Outcomes.Count);
         Assert.Equal("3", undo.Outcomes[0].Diffs[0].After);
 
         var reopened = new ActivityLogService(new PatchEngine(), _catalog, null!);
-        Assert.Equal(3, reopened.Batches.Count);
+        Assert.Equal(4, reopened.Batches.Count);
         var text = reopened.ExportAllAsText();
         Assert.Contains("[OK] Limit diagnostic data", text);
         Assert.Contains(@"HKLM\SOFTWARE\Policies\Microsoft\Windows\DataCollection\AllowTelemetry", text);

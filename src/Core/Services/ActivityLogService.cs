@@ -26,7 +26,7 @@ public sealed class ActivityLogService
     /// </summary>
     private List<ActionBatch> _autoReapplyBatches;
     private FileSystemWatcher? _verifyWatcher;
-    private EventHandler<ActivityLogPersistenceFailedEventArgs>? PersistenceFailed;
+    public event EventHandler<ActivityLogPersistenceFailedEventArgs>? PersistenceFailed;
 
     /// <summary>
     /// Batches recorded here are stored per user. The shared machine-wide Logs folder is only read
@@ -109,7 +109,10 @@ public sealed class ActivityLogService
         return batch;
     }
 
-    /// <summary>Undoes a prior batch by applying its revert, then logs an inverse batch.</summary>
+    /// <summary>
+    /// Undoes a prior batch by applying its inverse (a Revert batch is re-applied, any other is
+    /// reverted), then logs that inverse batch.
+    /// </summary>
     public async Task<ActionBatch> UndoBatchAsync(ActionBatch prior)
     {
         // Re-resolve patch definitions by ID from the catalog
@@ -120,10 +123,12 @@ public sealed class ActivityLogService
             .Cast<PatchDefinition>()
             .ToList();
 
-        // Only outcomes that succeeded and whose ID still resolves in the catalog are reverted;
-        // others are dropped without notice. The result is logged as an ordinary Revert batch. If
-        // nothing resolves, the logged batch has no outcomes.
-        return await RevertAsync(patches);
+        // Only outcomes that succeeded and whose ID still resolves in the catalog are undone;
+        // others are dropped without notice. The result is logged as an ordinary Fix or Revert
+        // batch. If nothing resolves, the logged batch has no outcomes.
+        return prior.ActionType == BatchActionType.Revert
+            ? await ApplyAsync(patches)
+            : await RevertAsync(patches);
     }
 
     /// <summary>

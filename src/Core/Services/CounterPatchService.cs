@@ -195,7 +195,8 @@ public sealed class CounterPatchService
     internal static async Task<string> ComputeSha256Async(string filePath, CancellationToken ct)
     {
         await using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, 81920, useAsync: true);
-        var hash = await SHA256.Create().ComputeHashAsync(stream, ct);
+        using var sha256 = SHA256.Create();
+        var hash = await sha256.ComputeHashAsync(stream, ct);
         return Convert.ToHexString(hash).ToLowerInvariant();
     }
 }

@@ -50,15 +50,19 @@ public sealed partial class ActivityLogPage : Page
         // not run before it.
         InitializeComponent();
         Loaded += OnLoaded;
-        App.ActivityLog.LogChanged += (_, _) =>
-        {
-            // LogChanged may be raised on any thread. Enqueueing moves Render onto this page's UI
-            // thread, which is the only thread allowed to touch its elements.
-            DispatcherQueue.TryEnqueue(Render);
-        };
+        // The app-wide log outlives this page, so the page listens to it only while it is loaded.
+        Unloaded += (_, _) => App.ActivityLog.LogChanged -= OnLogChanged;
     }
 
-    private void OnLoaded(object sender, RoutedEventArgs e) => Render();
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+        App.ActivityLog.LogChanged += OnLogChanged;
+        Render();
+    }
+
+    // LogChanged may be raised on any thread. Enqueueing moves Render onto this page's UI
+    // thread, which is the only thread allowed to touch its elements.
+    private void OnLogChanged(object? sender, EventArgs e) => DispatcherQueue.TryEnqueue(Render);
 
     private void Render()
     {

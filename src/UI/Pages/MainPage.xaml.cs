@@ -541,9 +541,9 @@ public sealed partial class MainPage : Page
 
         // Update card opacity
         if (_checkboxes.TryGetValue(patch.Id, out var checkbox) &&
-            VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(checkbox)) is Border parentCard)
+            VisualTreeHelper.GetParent(checkbox) is Grid cardGrid)
         {
-            parentCard.Opacity = enabled ? 1.0 : 0.45;
+            cardGrid.Opacity = enabled ? 1.0 : 0.45;
         }
     }
 
