@@ -13,7 +13,7 @@ public sealed class PatchPreferenceService : IPatchPreferenceService
 {
     public bool IsEnabled(string patchId, PatchSeverity severity)
     {
-        // RC-155 (Option B hybrid): check HKLM for per-user preference first
+        // Check HKLM for the per-user preference first
         try
         {
             // The HKLM value wins only when it is a DWORD. A value of any other kind, or no value,
@@ -99,7 +99,7 @@ public sealed class PatchPreferenceService : IPatchPreferenceService
     }
 
     /// <summary>
-    /// RC-155 (Option B hybrid): Migrate pre-hardening HKCU preferences to per-user HKLM.
+    /// Migrates pre-hardening HKCU preferences to per-user HKLM.
     /// Reads HKCU\SOFTWARE\Selsavia\Lordabex\PatchPreferences and mirrors each entry to
     /// HKLM\SOFTWARE\Selsavia\Lordabex\Users\{SID}\PatchPreferences. Runs once and
     /// marks completion via HKCU\SOFTWARE\Selsavia\Lordabex\MigratedToHklm=1.

@@ -11,7 +11,7 @@ public sealed partial class MainPage : Page
 {
     private UpdateCheckResult? _pendingUpdate;
 
-    // ===== Theme-resource accessors (AC-5, AC-10 — replaces hardcoded brushes) =====
+    // ===== Theme-resource accessors =====
 
     private static SolidColorBrush ResourceBrush(string key)
         => (SolidColorBrush)Application.Current.Resources[key];
@@ -27,7 +27,7 @@ public sealed partial class MainPage : Page
         return new SolidColorBrush(Windows.UI.Color.FromArgb(alpha, c.R, c.G, c.B));
     }
 
-    // Brushes resolved from the active theme's ThemeResource keys (AC-5, AC-10)
+    // Brushes resolved from the active theme's ThemeResource keys
     private static SolidColorBrush BrushRecommended => ResourceBrush("SrpSuccess");
     private static SolidColorBrush BrushOptional    => ResourceBrush("SrpText");
     private static SolidColorBrush BrushAdvanced    => ResourceBrush("SrpWarning");
@@ -281,7 +281,7 @@ public sealed partial class MainPage : Page
 
     private void UpdateSummary()
     {
-        // Only count enabled patches (F004)
+        // Only count enabled patches
         var enabledResults = _scanResults
             .Where(r => App.PatchPreferences.IsEnabled(r.Patch.Id, r.Patch.Severity))
             .ToList();
@@ -369,7 +369,7 @@ public sealed partial class MainPage : Page
         var statusLabel = isApplied ? "✓ Protected" : "⚠ Exposed";
         var statusColor = isApplied ? BrushSuccess : BrushDanger;
 
-        // Enable/disable toggle (F004) — compact inline checkbox
+        // Enable/disable toggle — compact inline checkbox
         var checkbox = new CheckBox
         {
             IsChecked           = isEnabled,
@@ -519,7 +519,7 @@ public sealed partial class MainPage : Page
                 if (dialogResult == ContentDialogResult.Primary)
                 {
                     var batch = await App.ActivityLog.RevertAsync([patch]);
-                    App.PatchPreferences.SetEnabled(patch.Id, false);  // F004: disable after revert
+                    App.PatchPreferences.SetEnabled(patch.Id, false);  // disable after revert
                     ShowLastAction(batch);
                     await RunScanAsync();
                 }
@@ -555,7 +555,7 @@ public sealed partial class MainPage : Page
         FixButtonMain.Text = "Fixing...";
         ScanSummaryText.Text = "Applying privacy patches...";
 
-        // F004: only apply patches that are enabled
+        // Only apply patches that are enabled
         var actionable = _scanResults
             .Where(r => r.Status != PatchStatus.Applied &&
                         App.PatchPreferences.IsEnabled(r.Patch.Id, r.Patch.Severity))
@@ -585,7 +585,7 @@ public sealed partial class MainPage : Page
 
         var batch = await App.ActivityLog.RevertAsync([patch]);
         // Disabling after the revert stops the next Fix click from applying the patch again.
-        App.PatchPreferences.SetEnabled(patch.Id, false);  // F004: disable after revert
+        App.PatchPreferences.SetEnabled(patch.Id, false);  // disable after revert
         ShowLastAction(batch);
         await RunScanAsync();
     }
