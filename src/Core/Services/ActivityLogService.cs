@@ -297,9 +297,9 @@ public sealed class ActivityLogService
         // KeyPath must start with a hive name and a backslash, for example "hklm\SOFTWARE\X". That
         // gives hive "HKLM" and subPath "SOFTWARE\X". Without a backslash, IndexOf returns -1 and
         // the slice throws; CaptureState records this as "(read error)".
-        var split     = action.KeyPath.IndexOf('\\');
-        var hive      = action.KeyPath[..split].ToUpperInvariant();
-        var subPath   = action.KeyPath[(split + 1)..];
+        var firstSep  = action.KeyPath.IndexOf('\\');
+        var hive      = action.KeyPath[..firstSep].ToUpperInvariant();
+        var subPath   = action.KeyPath[(firstSep + 1)..];
 
         // Hive names are matched after upper-casing, so both abbreviated and full names work in
         // any case. Any other hive throws.

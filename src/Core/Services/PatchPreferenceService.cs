@@ -126,9 +126,9 @@ public sealed class PatchPreferenceService : IPatchPreferenceService
         // Migrate all HKCU preferences to HKLM
         try
         {
-            using var hklmUserKey = Registry.CurrentUser.OpenSubKey(
+            using var hkcuKey = Registry.CurrentUser.OpenSubKey(
                 @"SOFTWARE\Selsavia\Lordabex\PatchPreferences");
-            if (hklmUserKey != null)
+            if (hkcuKey != null)
             {
                 var hklmSubKey = HklmUserSubKey();
                 using var targetHklm = Registry.LocalMachine.CreateSubKey(hklmSubKey);
@@ -136,9 +136,9 @@ public sealed class PatchPreferenceService : IPatchPreferenceService
                 {
                     // Every value is written as a DWORD. A value that is not an int throws and
                     // stops the remaining copies.
-                    foreach (var valueName in hklmUserKey.GetValueNames())
+                    foreach (var valueName in hkcuKey.GetValueNames())
                     {
-                        var value = hklmUserKey.GetValue(valueName);
+                        var value = hkcuKey.GetValue(valueName);
                         if (value != null)
                         {
                             targetHklm.SetValue(valueName, value, RegistryValueKind.DWord);
