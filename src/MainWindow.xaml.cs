@@ -178,8 +178,7 @@ namespace Lordabex
             var result = await dialog.ShowAsync();
             // Both "Don't send" and Escape give a non-Primary result, and either one counts as
             // opting out.
-            var optIn = result == ContentDialogResult.Primary;
-            App.Telemetry.SetOptInAndMarkShown(optIn);
+            App.Telemetry.SetOptInAndMarkShown(result == ContentDialogResult.Primary);
         }
 
         private async Task ShowInfoDialogAsync(string title, string message)

@@ -253,14 +253,11 @@ public sealed class ActivityLogService
             var diffs = patch.Actions.Select(action =>
             {
                 var key     = StateKey(patch.Id, action);
-                var bVal    = before.GetValueOrDefault(key, "(unknown)");
-                var aVal    = after.GetValueOrDefault(key, "(unknown)");
-                var desc    = ActionDescription(action, applyingPrivate);
                 return new PatchDiff
                 {
-                    ActionDescription = desc,
-                    Before = bVal,
-                    After  = aVal
+                    ActionDescription = ActionDescription(action, applyingPrivate),
+                    Before = before.GetValueOrDefault(key, "(unknown)"),
+                    After  = after.GetValueOrDefault(key, "(unknown)")
                 };
             }).ToList();
 
@@ -308,7 +305,7 @@ public sealed class ActivityLogService
             "HKLM" or "HKEY_LOCAL_MACHINE"   => Microsoft.Win32.Registry.LocalMachine,
             "HKCU" or "HKEY_CURRENT_USER"    => Microsoft.Win32.Registry.CurrentUser,
             "HKCR" or "HKEY_CLASSES_ROOT"    => Microsoft.Win32.Registry.ClassesRoot,
-            "HKU"  or "HKEY_USERS"           => (Microsoft.Win32.RegistryKey)Microsoft.Win32.Registry.Users,
+            "HKU"  or "HKEY_USERS"           => Microsoft.Win32.Registry.Users,
             _                                => throw new ArgumentException(hive)
         };
 
@@ -430,8 +427,7 @@ public sealed class ActivityLogService
         }
         catch (Exception ex)
         {
-            var err = new ActivityLogPersistenceFailedEventArgs(ex.Message, LogPath);
-            PersistenceFailed?.Invoke(this, err);
+            PersistenceFailed?.Invoke(this, new ActivityLogPersistenceFailedEventArgs(ex.Message, LogPath));
             try { _telemetry?.QueueFailure("activity_log_persist", "Activity log persistence", ex.Message); }
             catch { /* best-effort only */ }
         }

@@ -270,7 +270,7 @@ public sealed partial class ActivityLogPage : Page
 
         // The card's fill is the result colour at low alpha. The border uses the theme border
         // colour at about 24% opacity.
-        var card = new Border
+        return new Border
         {
             Background = resultMuted,
             BorderBrush = WithAlpha("SrpBorder", 60),
@@ -283,8 +283,6 @@ public sealed partial class ActivityLogPage : Page
                 Child = stack
             }
         };
-
-        return card;
     }
 
     // ── Outcome row (diff detail) ──

@@ -272,8 +272,7 @@ public sealed partial class MainPage : Page
         _checkboxes.Clear();
 
         var patches = App.PatchCatalog.GetAll();
-        var results = await App.PatchEngine.ScanAsync(patches);
-        _scanResults = results;
+        _scanResults = await App.PatchEngine.ScanAsync(patches);
 
         UpdateSummary();
         RenderPatchList();
@@ -477,7 +476,7 @@ public sealed partial class MainPage : Page
         cardGrid.Children.Add(infoPanel);
         cardGrid.Children.Add(rightPanel);
 
-        var card = new Border
+        return new Border
         {
             Background      = BrushSurface,
             BorderBrush     = ResourceBrush("SrpBorder"),
@@ -487,8 +486,6 @@ public sealed partial class MainPage : Page
             Margin          = new Thickness(0, 0, 0, 4),
             Child           = cardGrid
         };
-
-        return card;
     }
 
     /// <summary>

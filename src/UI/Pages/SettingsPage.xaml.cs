@@ -96,7 +96,7 @@ public sealed partial class SettingsPage : Page
     private static void SetTabActive(Button btn, bool active)
     {
         btn.BorderThickness = active ? new Thickness(0, 0, 0, 2) : new Thickness(0);
-        btn.Foreground = active ? ResourceBrush("SrpText") : ResourceBrush("SrpTextMuted");
+        btn.Foreground = active ? BrushText : BrushMuted;
     }
 
     private void AppearanceComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
