@@ -2,7 +2,7 @@ namespace Lordabex.Core.Models
 {
     /// <summary>
     /// Immutable record of a single Fix All or Revert All action taken by the user.
-    /// Held in memory only — not persisted to disk.
+    /// ActivityLogService keeps these in the activity log on disk.
     /// </summary>
     public sealed class ActionBatch
     {

@@ -68,11 +68,11 @@ namespace Lordabex.Core.Models
     /// </summary>
     public sealed class ScannedDevice
     {
-        /// <summary>Stable identifier within the run, e.g. "gpio-nvidia".</summary>
+        /// <summary>Stable identifier within the run: the device's PnP instance id in lower case.</summary>
         [JsonPropertyName("id")]
         public string Id { get; init; } = string.Empty;
 
-        /// <summary>"gpio-controller", "acpi-device", or a future kind.</summary>
+        /// <summary>"display", "usb", or a future kind.</summary>
         [JsonPropertyName("kind")]
         public string Kind { get; init; } = string.Empty;
 
@@ -92,12 +92,12 @@ namespace Lordabex.Core.Models
 
         /// <summary>
         /// Free-form key/value pairs with the raw signals used to identify this device.
-        /// Common keys: "acpiPath", "pnpId", "status".
+        /// Common keys: "pnpId", "status", "service".
         /// </summary>
         [JsonPropertyName("evidence")]
         public Dictionary<string, string> Evidence { get; init; } = new();
 
-        /// <summary>True for devices currently visible to the OS; false for phantom ACPI nodes.</summary>
+        /// <summary>True for devices currently visible to the OS; false for phantom nodes of devices connected previously.</summary>
         [JsonPropertyName("present")]
         public bool? Present { get; init; }
     }
@@ -108,7 +108,7 @@ namespace Lordabex.Core.Models
     public sealed class ScanFinding
     {
         /// <summary>
-        /// Stable id for the finding, e.g. "missing_platform_driver".
+        /// Stable id for the finding, e.g. "missing_driver." followed by the device id.
         /// </summary>
         [JsonPropertyName("id")]
         public string Id { get; init; } = string.Empty;

@@ -14,7 +14,7 @@ public sealed record ProductVersionResponse(
     [property: JsonPropertyName("release_notes")]         string? ReleaseNotes);
 
 /// <summary>
-/// JSON shape for GET /api/v1/counter-patch/manifest.
+/// JSON shape for GET /api/v1/products/lordabex/counter-patches/manifest.
 /// </summary>
 public sealed record CounterPatchManifestResponse(
     [property: JsonPropertyName("version")]         string Version,

@@ -90,7 +90,7 @@ public sealed partial class MainPage : Page
     }
 
     /// <summary>
-    /// Any outcome other than None shows the banner. Exceptions are swallowed here, so the
+    /// Any outcome other than UpToDate shows the banner. Exceptions are swallowed here, so the
     /// discarded task never faults.
     /// </summary>
     private async Task CheckForUpdateAsync()
